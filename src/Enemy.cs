@@ -33,14 +33,6 @@ public partial class Enemy : CharacterBody2D
 		// Advance movement along the path
 		pathFollow.Progress += patrolSpeed * (float)delta;
 
-		// Debug position progression
-		if (pathFollow.Progress > 1.0f)
-		{
-			// Progress is in path length units, so any path longer than one unit only covers its
-			// first unit; 1.3 becomes 0.3.
-			pathFollow.Progress -= 1.0f; // Reset for looping paths
-		}
-
 		// This prints every physics frame, about sixty lines a second per enemy.
 		GD.Print($"PathFollow Progress: {pathFollow.Progress} | Position: {pathFollow.Position}");
 

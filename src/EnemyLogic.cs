@@ -161,8 +161,7 @@ public partial class EnemyLogic : CharacterBody2D
 	{
 		_isWaiting = true; // Begin idle mode
 		Velocity = Vector2.Zero; // Stop the enemy's movement
-		// WaitTime is scaled by 10, not 1000, so the default 0.5 gives a 5 ms pause.
-		await Task.Delay((int)(WaitTime * 10));
+		await Task.Delay((int)(WaitTime * 1000));
 
 		// Generate a new random target
 		if (_currentPriority == 0)

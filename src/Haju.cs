@@ -40,8 +40,8 @@ public partial class Haju : Area2D
     public override void _Process(double delta)
     {
         // The bonus is the fraction of the lifetime still left. For example, priority 1, lifetime
-        // 10 and 5 seconds left give 1.5.
-        decayedPriority = priority + ((float)timeoutTimer.TimeLeft / lifetime);
+        // 10 and 5 seconds left give 1.5. An infinite zone keeps its plain priority.
+        decayedPriority = infinite ? priority : priority + ((float)timeoutTimer.TimeLeft / lifetime);
     }
 
     public void SmellModeActivate()

@@ -23,13 +23,13 @@ public partial class World : Node2D
 	public void AddScore(int newScore)
 	{
 		IQ += newScore;
-		EmitSignal(SignalName.ScoreChanged, newScore);
+		EmitSignal(SignalName.ScoreChanged, IQ);
 	}
 
 	public void UpdateNight(int newNight)
 	{
 		Night = newNight;
-		EmitSignal(SignalName.NightChanged);
+		EmitSignal(SignalName.NightChanged, newNight);
 	}
 
 	[Signal]

@@ -82,7 +82,7 @@ namespace Godot
 		public List<Node> GetChildren() => children.ToList();
 		public IEnumerable<Node> Descendants() => children.ToList().SelectMany(c => c.Descendants().Prepend(c));
 		public SceneTree GetTree() => tree;
-		public bool IsInTree => tree != null;
+		public bool IsInsideTree() => tree != null;
 		public void QueueFree() => tree?.Free(this);
 		public void AddToGroup(string group) => groups.Add(group);
 		public bool IsInGroup(string group) => groups.Contains(group);
@@ -146,10 +146,10 @@ namespace Godot
 		{
 			SynchronizationContext.SetSynchronizationContext(context);
 			context.RunPosted();
-			foreach (var node in Root.Descendants()) if (node.IsInTree) node._PhysicsProcess(Delta);
+			foreach (var node in Root.Descendants()) if (node.IsInsideTree()) node._PhysicsProcess(Delta);
 			Overlap(Root.Descendants().OfType<Node2D>().ToList());
 			foreach (var timer in Root.Descendants().OfType<Timer>()) timer.Tick(Delta);
-			foreach (var node in Root.Descendants()) if (node.IsInTree) node._Process(Delta);
+			foreach (var node in Root.Descendants()) if (node.IsInsideTree()) node._Process(Delta);
 			Time += Delta;
 			foreach (var node in freeQueue.ToList()) node.Exit();
 			freeQueue.Clear();

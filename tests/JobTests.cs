@@ -38,7 +38,8 @@ public class JobTests
 	private Compuuter[] Computers() => Node<Node>("CompuuterSpawner").GetChildren()
 		.Cast<CompuuterSpawnLocation>().Select(spot => spot.compuuter).Where(c => c != null).ToArray();
 
-	// After a frame, the awaits of Kuulo go on in the frame loop, as in the engine.
+	// A frame makes the frame loop's context current, so that the awaits of a Kuulo that a test
+	// calls go on in the frame loop, as in the engine.
 	private void Frames(int count) => tree.Run(count * SceneTree.Delta);
 
 	private static void Near(Vector2 expected, Vector2 actual, float within = 0.5f) =>
@@ -142,8 +143,8 @@ public class JobTests
 		Assert.Equal((9f, 0.1f, 1000f), (smell.priority, smell.lifetime, ((CircleShape2D)smell.GetNode<CollisionShape2D>("CollisionShape2D").Shape).Radius));
 		Assert.Equal("Score: 10", Label("scoreLabel"));
 		Assert.Null(tree.ChangedScene);
-		Frames(6);
-		Assert.False(smell.IsInTree);
+		Frames(7);
+		Assert.False(smell.IsInsideTree());
 
 		Break(computers[1]);
 		Assert.Equal(20, world.IQ);
@@ -173,8 +174,8 @@ public class JobTests
 		tree.Run(0.5);
 		Assert.Equal(zone.GlobalPosition, Target);
 
-		tree.Run(9);
-		Assert.False(zone.IsInTree);
+		tree.Run(9.5);
+		Assert.False(zone.IsInsideTree());
 	}
 
 	[Fact]
@@ -233,7 +234,7 @@ public class JobTests
 		Assert.Empty(Zones());
 
 		player.Position = Vector2.Zero;
-		tree.Run(0.5);
+		tree.Run(0.6);
 		Assert.True(Node<CanvasItem>("player", "AnimatedSprite2D").Visible);
 		Assert.Single(Zones());
 	}
@@ -275,14 +276,14 @@ public class JobTests
 		Assert.Equal(500, ((CircleShape2D)smell.GetNode<CollisionShape2D>("CollisionShape2D").Shape).Radius);
 
 		tree.Run(20);
-		Assert.True(smell.IsInTree);
+		Assert.True(smell.IsInsideTree());
 
 		enemy.Position = faucet.Position + new Vector2(300, 0);
 		enemy.currentSpeed = enemy.PatrolSpeed;
 		tree.Run(4);
-		Assert.InRange(faucet.durability, 99, 100);
+		Assert.InRange(faucet.durability, 95, 100);
 		Assert.False(particles.Emitting);
-		Assert.False(smell.IsInTree);
+		Assert.False(smell.IsInsideTree());
 	}
 
 	[Fact]

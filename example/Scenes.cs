@@ -4,15 +4,13 @@ using System.Linq;
 
 public static class Scenes
 {
-	public static readonly (int, int)[] Spots = { (-600, 0), (-300, -400), (300, -400), (600, 0), (0, 600) };
-
 	public static World World(bool devMode = false, bool pathEnemy = false)
 	{
 		var world = new World { Name = "World", devMode = devMode };
 		Add(world, "CanvasModulate", new CanvasModulate { Visible = false });
 		var spawner = Add(world, "CompuuterSpawner", new CompuuterSpawner());
 		var computer = new PackedScene { Build = Computer };
-		foreach (var (x, y) in Spots)
+		foreach (var (x, y) in new[] { (-600, 0), (-300, -400), (300, -400), (600, 0), (0, 600) })
 			Add(spawner, $"Spot{x},{y}", new CompuuterSpawnLocation { compuuterPrefab = computer, Position = new(x, y) });
 
 		var player = Add(world, "player", new CharacterBody2d());
@@ -84,11 +82,13 @@ public static class Scenes
 		return node;
 	}
 
-	// The scenes' own clips are not in the project; the placeholder click stands in for each.
+	// The scenes' own clips are not in the project; the placeholder click, loaded once, stands in for each.
+	private static readonly AudioStream Click = GD.Load<AudioStream>("res://SFX/kliksklaks03.wav");
+
 	private static void Sounds(Node parent, params string[] names)
 	{
 		foreach (var name in names)
-			Add(parent, name, new AudioStreamPlayer2D { Stream = GD.Load<AudioStream>("res://SFX/kliksklaks03.wav") });
+			Add(parent, name, new AudioStreamPlayer2D { Stream = Click });
 	}
 
 	private static void Shape(Node parent, float radius) =>

@@ -80,7 +80,7 @@ namespace Godot
 		public T GetParent<T>() where T : class => (T)(object)parent;
 		public int GetChildCount() => children.Count;
 		public List<Node> GetChildren() => children.ToList();
-		public IEnumerable<Node> Descendants() => children.ToList().SelectMany(c => c.Descendants().Prepend(c));
+		internal IEnumerable<Node> Descendants() => children.ToList().SelectMany(c => c.Descendants().Prepend(c));
 		public SceneTree GetTree() => tree;
 		public bool IsInsideTree() => tree != null;
 		public void QueueFree() => tree?.Free(this);

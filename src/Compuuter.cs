@@ -44,6 +44,7 @@ public partial class Compuuter : Area2D
 				sound.Play();
 				Break();
 				typing.Stop();
+				player.studying = false;
 			}
 			broken = true;
 			sprite.Animation = "broken";
@@ -65,6 +66,7 @@ public partial class Compuuter : Area2D
 			} else {
 				if (player != null){
 					player.studying = false;
+					player = null;
 				}
 				sprite.Animation = "off";
 				bar.Value = 0;
@@ -81,7 +83,7 @@ public partial class Compuuter : Area2D
 	{
 		if (body.IsInGroup("player"))
 		{
-			// Only the first player body is kept; later entries reuse it.
+			// The player is kept until the first frame after it leaves.
 			if (player == null && body as CharacterBody2d is CharacterBody2d character) player = character;
 			playerIsStudying = true;
 		}

@@ -112,7 +112,7 @@ public partial class EnemyLogic : CharacterBody2D
 			}
 
 			// aggravate enemy
-			if (priority >= 10)
+			if (priority >= 10 && !_isAggravated)
 			{
 				_isAggravated = true;
 				StartAggravatedState();
@@ -125,6 +125,7 @@ public partial class EnemyLogic : CharacterBody2D
 				// Polls once a second, so the idle timer may start up to a second after arrival;
 				// meanwhile _PhysicsProcess can also reach the point and run ReachPoint.
 				await Task.Delay(1000);
+				if (!IsInstanceValid(this)) return;
 			}
 			_currentPriority = 0;
 			_isWaiting = true; // Apply idle time
@@ -162,6 +163,7 @@ public partial class EnemyLogic : CharacterBody2D
 		_isWaiting = true; // Begin idle mode
 		Velocity = Vector2.Zero; // Stop the enemy's movement
 		await Task.Delay((int)(WaitTime * 1000));
+		if (!IsInstanceValid(this)) return;
 
 		// Generate a new random target
 		if (_currentPriority == 0)
@@ -182,7 +184,7 @@ public partial class EnemyLogic : CharacterBody2D
 		GD.Print("Enemy is now aggravated!");
 
 		// Continuously play noises while in this state
-		while (_isAggravated)
+		while (_isAggravated && IsInstanceValid(this))
 		{
 			if (!randomSoundPlayer.Playing)
 			{

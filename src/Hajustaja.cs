@@ -49,7 +49,7 @@ public partial class Hajustaja : Node2D
 		intervalTimer.Stop();
 		// Only the most recently emitted marker is stopped; earlier ones are no longer referenced
 		// here.
-		if (haju != null)
+		if (IsInstanceValid(haju))
 		{
 			haju.Stop();
 		}

@@ -26,6 +26,7 @@ namespace Godot
 		private readonly HashSet<string> groups = new();
 		private SceneTree tree;
 		private bool ready;
+		private bool freed;
 
 		public virtual void _EnterTree() { }
 		public virtual void _Ready() { }
@@ -73,6 +74,7 @@ namespace Godot
 			foreach (var child in children) child.ExitTree();
 			if (tree != null) _ExitTree();
 			tree = null;
+			freed = true;
 		}
 
 		public T GetNode<T>(string name) where T : class => children.Find(c => c.Name == name) as T;
@@ -83,7 +85,9 @@ namespace Godot
 		internal IEnumerable<Node> Descendants() => children.ToList().SelectMany(c => c.Descendants().Prepend(c));
 		public SceneTree GetTree() => tree;
 		public bool IsInsideTree() => tree != null;
-		public void QueueFree() => tree?.Free(this);
+		// A freed node throws when used, as in the engine.
+		public void QueueFree() => (freed ? throw new ObjectDisposedException(Name) : tree)?.Free(this);
+		public static bool IsInstanceValid(Node node) => node != null && !node.freed;
 		public void AddToGroup(string group) => groups.Add(group);
 		public bool IsInGroup(string group) => groups.Contains(group);
 

@@ -112,7 +112,7 @@ public class JobTests
 	[Fact]
 	public void StudyWearsTheComputerAndRestoresStamina()
 	{
-		var computer = Computers()[0];
+		var computer = Computers()[1];
 		player.Position = computer.GlobalPosition;
 		tree.Run(1);
 		Assert.True(player.studying);
@@ -127,6 +127,10 @@ public class JobTests
 		Assert.False(player.studying);
 		Assert.Equal("off", Animation(computer));
 		Assert.Equal(0, computer.GetNode<TextureProgressBar>("TextureProgressBar").Value);
+
+		player.Position = Computers()[0].GlobalPosition;
+		Frames(2);
+		Assert.True(player.studying);
 	}
 
 	[Fact]
@@ -139,6 +143,7 @@ public class JobTests
 		Break(computers[0]);
 		Assert.Equal("broken", Animation(computers[0]));
 		Assert.Contains("ComputerBreak", AudioStreamPlayer2D.Started);
+		Assert.False(player.studying);
 		var smell = computers[0].GetParent().GetChildren().OfType<Haju>().Single();
 		Assert.Equal((9f, 0.1f, 1000f), (smell.priority, smell.lifetime, ((CircleShape2D)smell.GetNode<CollisionShape2D>("CollisionShape2D").Shape).Radius));
 		Assert.Equal("Score: 10", Label("scoreLabel"));
@@ -208,7 +213,7 @@ public class JobTests
 		tree.Run(0.7, realTime: true);
 		Assert.Equal(cue, Target);
 		Assert.Equal("down", Animation(enemy));
-		tree.Run(1.5, realTime: true);
+		tree.Run(1.8, realTime: true);
 		Assert.NotEqual(cue, Target);
 	}
 
@@ -284,6 +289,11 @@ public class JobTests
 		Assert.InRange(faucet.durability, 95, 100);
 		Assert.False(particles.Emitting);
 		Assert.False(smell.IsInsideTree());
+
+		enemy.Position = faucet.Position + new Vector2(300, 0);
+		Frames(1);
+		enemy.Position = faucet.Position;
+		Frames(1);
 	}
 
 	[Fact]

@@ -85,8 +85,12 @@ namespace Godot
 		internal IEnumerable<Node> Descendants() => children.ToList().SelectMany(c => c.Descendants().Prepend(c));
 		public SceneTree GetTree() => tree;
 		public bool IsInsideTree() => tree != null;
-		// A freed node throws when used, as in the engine.
-		public void QueueFree() => (freed ? throw new ObjectDisposedException(Name) : tree)?.Free(this);
+		// Freeing a node that is already freed throws, as using a freed node does in the engine.
+		public void QueueFree()
+		{
+			if (freed) throw new ObjectDisposedException(Name);
+			tree?.Free(this);
+		}
 		public static bool IsInstanceValid(Node node) => node != null && !node.freed;
 		public void AddToGroup(string group) => groups.Add(group);
 		public bool IsInGroup(string group) => groups.Contains(group);

@@ -1,7 +1,6 @@
 using Godot;
 using System;
 using System.Threading.Tasks;
-using static Godot.Node;
 
 public partial class EnemyLogic : CharacterBody2D
 {

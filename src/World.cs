@@ -1,9 +1,6 @@
 using Godot;
-using GodotPlugins.Game;
 using System;
 using System.Diagnostics;
-using System.Xml.Schema;
-using static Godot.TextServer;
 
 public partial class World : Node2D
 {

@@ -8,13 +8,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-namespace GodotPlugins.Game { }
-
 namespace Godot
 {
 	public class ExportAttribute : Attribute { }
 	public class SignalAttribute : Attribute { }
-	public class TextServer { }
 	public class InputEvent { }
 	public class InputEventMouse : InputEvent { public Vector2 Position; }
 

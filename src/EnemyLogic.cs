@@ -44,7 +44,7 @@ public partial class EnemyLogic : CharacterBody2D
 	public override void _PhysicsProcess(double delta)
 	{
 		// Move the enemy towards the target position
-		Vector2 direction1 = Velocity;
+		Vector2 previousVelocity = Velocity;
 
 		if (_isWaiting)
 			return;
@@ -62,13 +62,13 @@ public partial class EnemyLogic : CharacterBody2D
 		}
 
 		// Update animation based on direction
-		if (Mathf.Abs(direction1.X) > Mathf.Abs(direction1.Y))
+		if (Mathf.Abs(previousVelocity.X) > Mathf.Abs(previousVelocity.Y))
 		{
-			sprite.Animation = direction1.X > 0 ? "right" : "left";
+			sprite.Animation = previousVelocity.X > 0 ? "right" : "left";
 		}
 		else
 		{
-			sprite.Animation = direction1.Y < 0 ? "up" : "down";
+			sprite.Animation = previousVelocity.Y < 0 ? "up" : "down";
 		}
 
 		if (currentHaju != null)

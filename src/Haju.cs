@@ -56,9 +56,9 @@ public partial class Haju : Area2D
         SmellModeActivate();
     }
 
-    public void Begin(int radius, float sigma_priority)
+    public void Begin(int radius, float priority)
     {
-        priority = sigma_priority;
+        this.priority = priority;
         CircleShape2D collider = collisionShape2D.Shape as CircleShape2D;
 
         if (collider != null)
@@ -73,10 +73,10 @@ public partial class Haju : Area2D
         SmellApplyTimer.Start(0.5f);
     }
 
-    public void Begin(int radius, float sigma_priority, float lifetime)
+    public void Begin(int radius, float priority, float lifetime)
     {
         this.lifetime = lifetime;
-        priority = sigma_priority;
+        this.priority = priority;
         CircleShape2D collider = collisionShape2D.Shape as CircleShape2D;
 
         if (collider != null)

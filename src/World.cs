@@ -10,16 +10,16 @@ public partial class World : Node2D
 	AudioStreamPlayer2D _ambientPlayer;
 	Timer _ambientTimer;
 	AudioStream[] _ambientSounds;
-	Control bjkl;
+	Control gameOverPanel;
 	public void UpdateScore(int newScore)
 	{
 		Debug.Print("score changed");
 		IQ = newScore;
 		EmitSignal(SignalName.ScoreChanged, newScore);
 	}
-	public void AddScore(int newScore)
+	public void AddScore(int points)
 	{
-		IQ += newScore;
+		IQ += points;
 		EmitSignal(SignalName.ScoreChanged, IQ);
 	}
 
@@ -57,7 +57,7 @@ public partial class World : Node2D
 		AddChild(_ambientPlayer);
 		AddChild(_ambientTimer);
 
-		bjkl = GetNode<CanvasLayer>("CanvasLayer").GetNode<Control>("Control2");
+		gameOverPanel = GetNode<CanvasLayer>("CanvasLayer").GetNode<Control>("Control2");
 
 
 
@@ -129,6 +129,6 @@ public partial class World : Node2D
 		UpdateScore(0);
 		UpdateNight(1);
 		modulate.Hide();
-		bjkl.Show();
+		gameOverPanel.Show();
 	}
 }

@@ -45,7 +45,7 @@ public partial class CharacterBody2d : CharacterBody2D
         IQ = world.IQ;
         hajustaja = GetNode<Hajustaja>("Hajustaja");
         hajustaja.PassiveSmellening(0.5f);
-        area2D = this.GetNode<Area2D>("Area2D");
+        area2D = GetNode<Area2D>("Area2D");
         area2D.AreaEntered += _on_area_2d_body_entered;
 
         sprite.Show();

@@ -84,7 +84,7 @@ public partial class Compuuter : Area2D
 		if (body.IsInGroup("player"))
 		{
 			// The player is kept until the first frame after it leaves.
-			if (player == null && body as CharacterBody2d is CharacterBody2d character) player = character;
+			if (player == null && body is CharacterBody2d character) player = character;
 			playerIsStudying = true;
 		}
 	}

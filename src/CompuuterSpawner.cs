@@ -36,8 +36,7 @@ public static Random random = new Random();
 		// Spots are drawn without repeats; with 7 spots the loop runs while i < 3.5, so 4 spawn,
 		// one more than the target.
 		for (int i = 0; i < spawners.Count * spawnMult; i++){
-			int n = 0;
-			n = random.Next(spawnersTemp.Count);
+			int n = random.Next(spawnersTemp.Count);
 				spawnersTemp[n].SpawnComputer();
 				spawnersTemp.RemoveAt(n);
 		}

@@ -65,7 +65,7 @@ public partial class Faucet : Area2D
     {
         // Only areas whose parent is an EnemyLogic count. A touch also resets durability on a
         // fixture that isn't leaking yet.
-        if ((body.GetParent() as EnemyLogic) != null)
+        if (body.GetParent() is EnemyLogic)
         {
             Repair();
         }

@@ -98,7 +98,7 @@ public partial class Haju : Area2D
 
     protected void OnAreaEnter(Node2D body)
     {
-        if ((body.GetParent() as EnemyLogic) != null)
+        if (body.GetParent() is EnemyLogic)
         {
             // Only the most recent enemy to enter is kept.
             enemy = body.GetParent() as EnemyLogic;
@@ -108,7 +108,7 @@ public partial class Haju : Area2D
 
     protected void OnAreaExit(Node2D body)
     {
-        if ((body.GetParent() as EnemyLogic) != null)
+        if (body.GetParent() is EnemyLogic)
         {
             enemyInRange = false;
         }

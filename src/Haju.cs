@@ -98,10 +98,10 @@ public partial class Haju : Area2D
 
     protected void OnAreaEnter(Node2D body)
     {
-        if (body.GetParent() is EnemyLogic)
+        if (body.GetParent() is EnemyLogic enemyLogic)
         {
             // Only the most recent enemy to enter is kept.
-            enemy = body.GetParent() as EnemyLogic;
+            enemy = enemyLogic;
             enemyInRange = true;
         }
     }
